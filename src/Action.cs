@@ -170,9 +170,7 @@ namespace ALRELIA.GP.GPMATCH.GPMATCH
             XmlElement errCodeElement = resulDoc.CreateElement("errorCode");
             XmlElement dscpElement = resulDoc.CreateElement("description");
             errCodeElement.InnerXml = Convert.ToString(statusCode);
-            // Set as InnerXml, so status text containing markup characters is parsed as XML and
-            // can throw.
-            dscpElement.InnerXml = statusDesc;
+            dscpElement.InnerText = statusDesc;
             statusElement.AppendChild(errCodeElement);
             statusElement.AppendChild(dscpElement);
 

@@ -45,10 +45,10 @@ namespace ALRELIA.GP.GPMATCH.GPMATCH
             }
 
             result.NbMatches = NbMatches;
-            // Integer division happens before adding 0.5, so the result is truncated, e.g. 7 * 100
-            // / 30 gives 23. A zero block count throws.
-            result.Ratio_src = (int)(0.5 + NbMatches * 100 / result.NbBlocks_src);
-            result.Ratio_dest = (int)(0.5 + NbMatches * 100 / result.NbBlocks_dest);
+            // Rounded to the nearest percent in integers, e.g. 2 of 3 blocks gives 67. A zero block
+            // count throws.
+            result.Ratio_src = (NbMatches * 200 / result.NbBlocks_src + 1) / 2;
+            result.Ratio_dest = (NbMatches * 200 / result.NbBlocks_dest + 1) / 2;
             result.Match_Ratio = result.Ratio_src > result.Ratio_dest ? result.Ratio_src : result.Ratio_dest;
             // Folds rotation to the 0 to 180 range, e.g. 300 becomes 60.
             result.DestRotation = (int)(destItem.rotation < 180 ? destItem.rotation : 360 - destItem.rotation);

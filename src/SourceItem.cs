@@ -92,7 +92,7 @@ namespace ALRELIA.GP.GPMATCH.GPMATCH
             Graphics graphics = Graphics.FromImage(filteredBmp);
             graphics.DrawImage(sourceImage, 0, 0);
 
-            BitmapData sourceData = filteredBmp.LockBits(new Rectangle(0, 0, filteredBmp.Width, filteredBmp.Height), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
+            BitmapData sourceData = filteredBmp.LockBits(new Rectangle(0, 0, filteredBmp.Width, filteredBmp.Height), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
             // Must run before RefillIntTable, which only reads the first LGpointsCount entries.
             LGpointsCount = FillLGPoints24(sourceData, LGpoints);
             filteredBmp.UnlockBits(sourceData);
@@ -122,7 +122,7 @@ namespace ALRELIA.GP.GPMATCH.GPMATCH
 
         private void RefillPoints()
         {
-            BitmapData sourceData = filteredBmp.LockBits(new Rectangle(0, 0, filteredBmp.Width, filteredBmp.Height), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
+            BitmapData sourceData = filteredBmp.LockBits(new Rectangle(0, 0, filteredBmp.Width, filteredBmp.Height), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
             LGpointsCount = FillLGPoints24(sourceData, LGpoints);
             filteredBmp.UnlockBits(sourceData);
         }
