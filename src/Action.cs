@@ -34,11 +34,7 @@ namespace ALRELIA.GP.GPMATCH.GPMATCH
 
                 Bitmap origImage = (Bitmap)Image.FromStream(stream);
                 SourceItem srcItem = new SourceItem(origImage);
-                byte shapevalue = 255; //None
-                if (shape == "ROUND")
-                    shapevalue = 1;
-                else if (shape == "FANCY")
-                    shapevalue = 2;
+                byte shapevalue = ShapeValue(shape);
 
                 List<Result>[] resultsList = CoreManager.Search(srcItem, shapevalue, tolerance, Convert.ToDouble(maxSpotsDiff) / 100.0);
                 retString = getResponseXML("Search", 0, "success", GetItemsXML(resultsList, numberOfResults));
@@ -50,6 +46,16 @@ namespace ALRELIA.GP.GPMATCH.GPMATCH
                 retString = getResponseXML("Search", 11, "Failed Search Image with exception:" + ex.Message, "");
             }
             return retString;
+        }
+
+        internal static byte ShapeValue(string shape)
+        {
+            byte shapevalue = 255; //None
+            if (shape == "ROUND")
+                shapevalue = 1;
+            else if (shape == "FANCY")
+                shapevalue = 2;
+            return shapevalue;
         }
 
         public static string SaveImage(byte[] decodedImage, string stoneNumber, int overwrite, int copyfile, string shape)

@@ -17,12 +17,7 @@ namespace ALRELIA.GP.GPMATCH.GPMATCH
             if (overwrite == 0 && CoreManager.Contains(stoneNumber))
                 throw new Exception("Stone " + stoneNumber + " already exists");
 
-            byte shapevalue = 255; //None
-            if (shape == "ROUND")
-                shapevalue = 1;
-            else if (shape == "FANCY")
-                shapevalue = 2;
-
+            byte shapevalue = Action.ShapeValue(shape);
             srcItem.CalculateRects();
             srcItem.CreateAllShadows(0);
 
