@@ -30,14 +30,15 @@ namespace ALRELIA.GP.GPMATCH.GPMATCH
             string retString;
             try
             {
-                System.IO.MemoryStream stream = new System.IO.MemoryStream(decodedImage);
+                using (System.IO.MemoryStream stream = new System.IO.MemoryStream(decodedImage))
+                using (Bitmap origImage = (Bitmap)Image.FromStream(stream))
+                {
+                    SourceItem srcItem = new SourceItem(origImage);
+                    byte shapevalue = ShapeValue(shape);
 
-                Bitmap origImage = (Bitmap)Image.FromStream(stream);
-                SourceItem srcItem = new SourceItem(origImage);
-                byte shapevalue = ShapeValue(shape);
-
-                List<Result>[] resultsList = CoreManager.Search(srcItem, shapevalue, tolerance, Convert.ToDouble(maxSpotsDiff) / 100.0);
-                retString = getResponseXML("Search", 0, "success", GetItemsXML(resultsList, numberOfResults));
+                    List<Result>[] resultsList = CoreManager.Search(srcItem, shapevalue, tolerance, Convert.ToDouble(maxSpotsDiff) / 100.0);
+                    retString = getResponseXML("Search", 0, "success", GetItemsXML(resultsList, numberOfResults));
+                }
             }
             catch (Exception ex)
             {
@@ -78,6 +79,9 @@ namespace ALRELIA.GP.GPMATCH.GPMATCH
 
         private static string FileToBase64(String fileName)
         {
+            // A stone without a picture gives null, which GetImage answers as an invalid stone.
+            if (!System.IO.File.Exists(fileName))
+                return null;
             System.IO.FileStream objFileStream = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
             Byte[] fileContent = new Byte[objFileStream.Length];
             System.IO.BinaryReader objBinaryReader = new System.IO.BinaryReader(objFileStream);

@@ -51,6 +51,7 @@ namespace ALRELIA.GP.GPMATCH.GPMATCH
             filteredBmp = new Bitmap(sourceImage.Width, sourceImage.Height, PixelFormat.Format24bppRgb);
             Graphics graphics = Graphics.FromImage(filteredBmp);
             graphics.DrawImage(sourceImage, 0, 0);
+            graphics.Dispose();
 
             NbNeurons = nbNeurons;
 
@@ -91,6 +92,7 @@ namespace ALRELIA.GP.GPMATCH.GPMATCH
             filteredBmp = new Bitmap(sourceImage.Width, sourceImage.Height, PixelFormat.Format24bppRgb);
             Graphics graphics = Graphics.FromImage(filteredBmp);
             graphics.DrawImage(sourceImage, 0, 0);
+            graphics.Dispose();
 
             BitmapData sourceData = filteredBmp.LockBits(new Rectangle(0, 0, filteredBmp.Width, filteredBmp.Height), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
             // Must run before RefillIntTable, which only reads the first LGpointsCount entries.
@@ -305,9 +307,9 @@ namespace ALRELIA.GP.GPMATCH.GPMATCH
             filteredBmp.UnlockBits(srcShadowData);
             orgfilteredBmp.UnlockBits(rootAbsData);
 
-            // Rounded average of blocks per angle, e.g. 100 blocks over 3 angles gives 33. Empty
+            // Rounded average of blocks per angle, e.g. 101 blocks over 3 angles gives 34. Empty
             // angles divides by zero.
-            AvgNbBlocks8 = (int)(sum / angles.Count + 0.5);
+            AvgNbBlocks8 = (sum + angles.Count / 2) / angles.Count;
 
             // Below 35 blocks on average the item is flagged as having too few spots; the flag is
             // never cleared here.
@@ -344,16 +346,19 @@ namespace ALRELIA.GP.GPMATCH.GPMATCH
             //interpolate more
             for (int i = 0; i < interpolateLevel; i++)
             {
-                filteredBmp = Interpolate.DoInterpolate(filteredBmp, 4);
+                Bitmap interpolatedBmp = Interpolate.DoInterpolate(filteredBmp, 4);
+                filteredBmp.Dispose();
+                filteredBmp = interpolatedBmp;
             }
             try
             {
-                // Any failure leaves tmpShadowsList short, and the indexing below then throws for
-                // the missing shadows.
                 CreateShadows(tmpAnglesList, ref tmpShadowsList);
             }
             catch (Exception)
             {
+                // Passed on to the caller, so that no item goes on without its shadows; a picture
+                // with no spots fails here, since its average divides by zero.
+                throw;
             }
 
             // Pairs of (original index, radius) so the three lists can be reordered together by

@@ -40,6 +40,7 @@ namespace ALRELIA.GP.GPMATCH.Tests
         {
             Assert.Equal("11", Pictures.Code(GPAction.Search(new byte[0], 10, 1, 20, "NONE")));
             Assert.Equal("11", Pictures.Code(GPAction.Search(Pictures.NotOneBit(), 10, 1, 20, "NONE")));
+            Assert.Equal("11", Pictures.Code(GPAction.Search(Pictures.Bmp(), 10, 1, 100, "NONE")));
         }
     }
 }

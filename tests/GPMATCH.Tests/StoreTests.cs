@@ -29,16 +29,17 @@ namespace ALRELIA.GP.GPMATCH.Tests
         public void SaveImageOverwritesOnlyWhenAsked()
         {
             byte[] picture = Pictures.Bmp(Pictures.StoneA);
-            Assert.Equal("0", Pictures.Code(GPAction.SaveImage(picture, "1001", 0, 1, "ROUND")));
-            Assert.Equal("11", Pictures.Code(GPAction.SaveImage(picture, "1001", 0, 1, "ROUND")));
-            Assert.Equal("0", Pictures.Code(GPAction.SaveImage(Pictures.Bmp(Pictures.StoneB), "1001", 1, 1, "ROUND")));
+            Assert.Equal("0", Pictures.Code(GPAction.SaveImage(picture, "a&b", 0, 1, "ROUND")));
+            Assert.Equal("11", Pictures.Code(GPAction.SaveImage(picture, "a&b", 0, 1, "ROUND")));
+            Assert.Equal("0", Pictures.Code(GPAction.SaveImage(Pictures.Bmp(Pictures.StoneB), "a&b", 1, 1, "ROUND")));
             Assert.Equal(1, GPAction.Initialize());
         }
 
         [Fact]
-        public void SaveImageRefusesAnythingButA512By512OneBitPicture()
+        public void SaveImageRefusesAnythingButA512By512OneBitPictureWithSpots()
         {
             Assert.Equal("11", Pictures.Code(GPAction.SaveImage(Pictures.NotOneBit(), "1001", 0, 1, "ROUND")));
+            Assert.Equal("11", Pictures.Code(GPAction.SaveImage(Pictures.Bmp(), "1002", 0, 1, "ROUND")));
             Assert.Equal(0, GPAction.Initialize());
         }
 
@@ -51,8 +52,7 @@ namespace ALRELIA.GP.GPMATCH.Tests
             Assert.Equal(file, Pictures.Answer(GPAction.GetImage("1001", false)).SelectSingleNode("//imageSrc").InnerText);
             Assert.Equal(Convert.ToBase64String(File.ReadAllBytes(file)), Pictures.Answer(GPAction.GetImage("1001", true)).SelectSingleNode("//imageSrc").InnerText);
             Assert.Equal("21", Pictures.Code(GPAction.GetImage("../x", true)));
-            Assert.Equal("11", Pictures.Code(GPAction.GetImage("1002", true)));
-            Assert.Equal("11", Pictures.Code(GPAction.GetImage("a&b", true)));
+            Assert.Equal("21", Pictures.Code(GPAction.GetImage("1002", true)));
         }
     }
 }
