@@ -33,14 +33,12 @@ namespace ALRELIA.GP.GPMATCH.GPMATCH
             result.NbBlocks_dest = destItem.AvgNbBlocks8;
 
             int NbMatches = 0;
-            int intKey;
             foreach (int key in srcItem.scale8IntTable.Keys)
             {
-                intKey = (int)key;
-                if (destItem.scale8IntTable.ContainsKey(intKey))
+                if (destItem.scale8IntTable.ContainsKey(key))
                 {
                     NbMatches++;
-                    result.matchIntTable.Add(intKey);
+                    result.matchIntTable.Add(key);
                 }
             }
 
@@ -73,11 +71,9 @@ namespace ALRELIA.GP.GPMATCH.GPMATCH
 
         public static void FillShadow(Shadow shadow, Hashtable scale8IntTable)
         {
-            int intKey;
             foreach (int key in scale8IntTable.Keys)
             {
-                intKey = (int)key;
-                SetBit64(intKey, shadow.bits);
+                SetBit64(key, shadow.bits);
             }
         }
 
