@@ -230,15 +230,13 @@ namespace ALRELIA.GP.GPMATCH.GPMATCH
         /// the blocks that are also black in orgfilteredBmp, which the caller must create first.
         /// Both bitmaps must share the same stride because one pitch serves both.
         /// </summary>
-        private unsafe void CreateShadows(System.Collections.Generic.List<double> angles, ref List<Shadow> shadowsList)
+        private unsafe void CreateShadows(List<double> angles, ref List<Shadow> shadowsList)
         {
             BitmapData srcShadowData = filteredBmp.LockBits(new Rectangle(0, 0, filteredBmp.Width, filteredBmp.Height), ImageLockMode.ReadOnly, (filteredBmp.PixelFormat != PixelFormat.Format8bppIndexed) ? PixelFormat.Format24bppRgb : PixelFormat.Format8bppIndexed);
             byte* pPixel = (byte*)srcShadowData.Scan0.ToPointer();
 
             int nWidth = srcShadowData.Width;
             int nHeight = srcShadowData.Height;
-            int nMaxRings = nHeight - 1;
-            int nMaxRays = nWidth - 1;
             double nChordNorm = (double)nWidth / 2;
             double nCentreNorm = (double)nHeight / 2;
 
@@ -286,14 +284,14 @@ namespace ALRELIA.GP.GPMATCH.GPMATCH
                             {
                                 // Block index = row block * 64 + column block, range 0 to 4095,
                                 // matching 64 UInt64 words.
-                                int _i = (int)((float)(i / 8) * 64 + (float)(j / 8));
-                                Helper.SetBit64(_i, shadow.bits);
+                                int blockIndex = (i / 8) * 64 + j / 8;
+                                Helper.SetBit64(blockIndex, shadow.bits);
                                 // Only the red channel of the original is tested before counting
                                 // the block for AvgNbBlocks8.
                                 if (pPixelDst[2] == 0)
                                 {
-                                    if (!idList.Contains(_i))
-                                        idList.Add(_i);
+                                    if (!idList.Contains(blockIndex))
+                                        idList.Add(blockIndex);
                                 }
                             }
                         }
