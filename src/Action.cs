@@ -147,23 +147,21 @@ namespace ALRELIA.GP.GPMATCH.GPMATCH
         /// </summary>
         private static string GetItemsXML(List<Result>[] resultsList, int numberOfResults)
         {
-            int vStart = 100;
-            int iLoopCon = 0;
-            int tolerance = numberOfResults;
+            int stoneCount = 0;
             string outString = "<Stones>";
-            for (int i = vStart; i >= 0; i--)
+            for (int i = 100; i >= 0; i--)
             {
                 if (resultsList[i] != null)
                 {
                     foreach (Result resultItem in resultsList[i])
                     {
-                        iLoopCon++;
+                        stoneCount++;
                         outString += "<Stone id=\"" + resultItem.stoneNumber + "\" match=\"" + i + "\" />";
-                        if (iLoopCon == tolerance)
+                        if (stoneCount == numberOfResults)
                             break;
                     }
                 }
-                if (iLoopCon == tolerance)
+                if (stoneCount == numberOfResults)
                     break;
             }
             outString += "</Stones>";
