@@ -170,19 +170,19 @@ namespace ALRELIA.GP.GPMATCH.GPMATCH
 
         private static string getResponseXML(string operation, int statusCode, string statusDesc, string responseParam)
         {
-            XmlDocument resulDoc = new XmlDocument();
-            XmlElement reqElement = resulDoc.CreateElement("request");
+            XmlDocument resultDoc = new XmlDocument();
+            XmlElement reqElement = resultDoc.CreateElement("request");
             reqElement.SetAttribute("operation", operation);
-            resulDoc.AppendChild(reqElement);
-            XmlElement statusElement = resulDoc.CreateElement("status");
-            XmlElement errCodeElement = resulDoc.CreateElement("errorCode");
-            XmlElement dscpElement = resulDoc.CreateElement("description");
+            resultDoc.AppendChild(reqElement);
+            XmlElement statusElement = resultDoc.CreateElement("status");
+            XmlElement errCodeElement = resultDoc.CreateElement("errorCode");
+            XmlElement dscpElement = resultDoc.CreateElement("description");
             errCodeElement.InnerXml = Convert.ToString(statusCode);
             dscpElement.InnerText = statusDesc;
             statusElement.AppendChild(errCodeElement);
             statusElement.AppendChild(dscpElement);
 
-            XmlElement respElement = resulDoc.CreateElement("response");
+            XmlElement respElement = resultDoc.CreateElement("response");
             respElement.InnerXml = responseParam;
 
             reqElement.AppendChild(statusElement);
